@@ -3,7 +3,7 @@ using System.Text;
 using System.Windows.Forms;
 using System.IO;
 
-	class IniFile
+	public class IniFile
     {
         //ini ファイル名
         private static string iniFilename = "cc_DRCS.ini";

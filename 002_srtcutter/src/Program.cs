@@ -328,12 +328,12 @@ namespace srtcutter
             ProcessStartInfo startInfo;
             if (PMT_PID == null)
             {
-                startInfo = new ProcessStartInfo(String.Format("\"{0}{1}\"", HOME, EXENAME),
+                startInfo = new ProcessStartInfo(String.Format("{0}{1}", HOME, EXENAME),
                     String.Format(" -format srt \"{0}\"", s));
             }
             else
             {
-                startInfo = new ProcessStartInfo(String.Format("\"{0}{1}\"", HOME, EXENAME),
+                startInfo = new ProcessStartInfo(String.Format("{0}{1}", HOME, EXENAME),
                     String.Format(" -PMT_PID \"{0}\" -format srt \"{1}\"", PMT_PID.Replace("\"", ""), s));
 
             }

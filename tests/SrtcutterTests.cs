@@ -23,9 +23,8 @@ public class SrtcutterTests
         string dir = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
         Directory.CreateDirectory(dir);
         string built = AppDomain.CurrentDomain.BaseDirectory;
-        foreach (string file in withCaption2Ass
-            ? new[] { "srtcutter.exe", "srtcutter.exe.config", "Caption2Ass.exe" }
-            : new[] { "srtcutter.exe", "srtcutter.exe.config" })
+        foreach (string file in new[] { "srtcutter.exe", "srtcutter.exe.config", "Caption2Ass.exe" }
+            .Take(withCaption2Ass ? 3 : 2))
         {
             File.Copy(Path.Combine(built, file), Path.Combine(dir, file));
         }

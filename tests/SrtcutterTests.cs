@@ -5,7 +5,7 @@ using System.Linq;
 using System.Text;
 using Xunit;
 
-// Runs the built srtcutter.exe as a user does: mono, MONO_IOMAP=all, standard input closed.
+// Runs the built srtcutter.exe as a user does, from its folder: mono, MONO_IOMAP=all, standard input closed.
 public class SrtcutterTests
 {
     const string CutList = "show.ts\r\nC:\\rec\r\n36000\r\n0\r\n"
@@ -37,6 +37,7 @@ public class SrtcutterTests
             new[] { Path.Combine(dir, "srtcutter.exe") }.Concat(args).Select(a => "\"" + a + "\"")))
         {
             UseShellExecute = false,
+            WorkingDirectory = dir,
             RedirectStandardInput = true,
             RedirectStandardOutput = true,
         };
@@ -69,6 +70,11 @@ public class SrtcutterTests
         Assert.Equal(0, Run(dir, out output, Path.Combine(dir, "show.cpf")));
         Assert.Contains("10010--20020(10010)", output);
         Assert.Contains("30030--40040(20020)", output);
+        AssertCut(dir);
+
+        // A cut list given by its bare name in the current folder.
+        File.Delete(Path.Combine(dir, "show_cut.srt"));
+        Assert.Equal(0, Run(dir, out output, "show.cpf"));
         AssertCut(dir);
     }
 

@@ -37,7 +37,7 @@ using System.IO;
 
                 buf = "";
                 // Skips lines up to the substitute-character section header. Without that header
-                // it reads to the end.
+                // it reads to the end, and nothing is loaded.
                 do
                 {
                     buf = reader.ReadLine();
@@ -45,6 +45,7 @@ using System.IO;
                 do
                 {
                     buf = reader.ReadLine();
+                    if (buf == null) break;
                     kstr = buf.Split(new char[] { '=' });
                     // Only keys of exactly 32 characters are taken as hashes. Other lines,
                     // including the closing section header, are ignored.
@@ -61,6 +62,8 @@ using System.IO;
                 // A duplicate hash, or a 32-character line without '=', ends up here.
                 MessageBox.Show(error.ToString(), "iniファイル読み込み中にエラーが発生しました");
                     return 0;
+            } finally {
+                if (reader != null) reader.Close();
             }
 
         }

@@ -59,9 +59,9 @@ namespace srtcutter
             }
 
 
-            // The output path always uses a backslash separator, so the result is
-            // "<dir>\<name>_cut.srt" next to the cut list.
-            string s_name = String.Format("{0}\\{1}{2}", Path.GetDirectoryName(args[0]), Path.GetFileNameWithoutExtension(args[0]), SUFFIX_NAME);
+            // The result is "<name>_cut.srt" next to the cut list; a cut list given by its bare
+            // name leaves it in the current folder.
+            string s_name = Path.Combine(Path.GetDirectoryName(args[0]), String.Format("{0}{1}", Path.GetFileNameWithoutExtension(args[0]), SUFFIX_NAME));
             // An existing output is removed first, because File.OpenWrite does not truncate and a
             // shorter new file would keep the old tail.
             if (File.Exists(s_name))
@@ -110,8 +110,8 @@ namespace srtcutter
             {
                 str = r.ReadLine();   //<Scene>
 
-                // Scene lines are read up to the StateData section or end of file; at most 256
-                // ranges fit in Ranges.
+                // Scene lines are read up to the StateData section or end of file; Ranges doubles
+                // whenever it is full.
                 if((str==null) || (str.Contains("StateData")))
                 {
                     break;
@@ -119,6 +119,7 @@ namespace srtcutter
 
                 if (str.Contains("StartPosition"))
                 {
+                    if (range_cnt == Ranges.Length) Array.Resize(ref Ranges, range_cnt * 2);
                     // Splitting on double quotes puts the first attribute value at index 3 and the
                     // second at index 5, so the attribute order on the line is relied on.
                     string[] line = str.Split('"');

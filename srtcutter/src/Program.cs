@@ -24,7 +24,6 @@ namespace srtcutter
             FileStream w = null;
             string str;
 
-            int f_cnt = 0;
             int range_cnt = 0;
 
             if (args.Length == 0)
@@ -137,10 +136,8 @@ namespace srtcutter
 
             r.Close();
 
-            f_cnt = range_cnt;
-
             long a_length = 0;
-            for (int f = 0; f < f_cnt; f++)
+            for (int f = 0; f < range_cnt; f++)
             {
                 if (f == 0)
                 {
@@ -179,7 +176,7 @@ namespace srtcutter
             }
             // UTF-8 byte order mark written once at the start, since each later chunk is encoded
             // without one.
-            byte[] bom = new[] { (byte)0xEF, (byte)0xBB, (byte)0xBF };
+            byte[] bom = new byte[] { 0xEF, 0xBB, 0xBF };
             w.Write(bom, 0, bom.Length); 
 
             r = File.OpenText(Path.ChangeExtension(args[0], "srt"));
@@ -201,7 +198,7 @@ namespace srtcutter
                     // A line that parses as an integer is taken as a cue index and skipped, since
                     // indexes are renumbered from 1 in the output; a caption text line made only
                     // of digits is skipped too.
-                    int c = int.Parse(str);
+                    int.Parse(str);
                     continue;
                 }
                 catch (Exception){}
@@ -240,7 +237,7 @@ namespace srtcutter
                     flag = true;
 
                     int i;
-                    for (i = 0; i < f_cnt; i++)
+                    for (i = 0; i < range_cnt; i++)
                     {
                         // A caption is kept only if both its start and end fall inside one kept
                         // range; a caption crossing a range edge or sitting in a removed gap is

@@ -15,10 +15,6 @@ using System.IO;
             string buf = null;
             string[] kstr = null;
 
-            Exception error = null;
-
-            int bkok = 1;
-
             GaijiCharMap con=new GaijiCharMap();
 
             iniFilename = GaijiCharMap.asmPath + @"\Gaiji\" + iniFilename;
@@ -55,12 +51,11 @@ using System.IO;
                     }
                 } while (buf != "[外字出力]" && reader.Peek() != -1);
 
-                return bkok;
+                return 1;
 
             } catch (Exception e) {
-                error = e;
                 // A duplicate hash, or a 32-character line without '=', ends up here.
-                MessageBox.Show(error.ToString(), "iniファイル読み込み中にエラーが発生しました");
+                MessageBox.Show(e.ToString(), "iniファイル読み込み中にエラーが発生しました");
                     return 0;
             } finally {
                 if (reader != null) reader.Close();
